@@ -1,0 +1,125 @@
+using System;
+using System.Windows.Forms;
+using System.Diagnostics;
+using Microsoft.Win32;
+
+namespace FenriLor
+{
+    class ControllerApp
+    {
+        #region Common
+
+        public void ReadRegistry(string commandLineArgument)
+        {
+            Microsoft.Win32.RegistryKey rKey;
+            rKey = Registry.CurrentUser.CreateSubKey(@"Software\FenriLorTempValues");
+            if (rKey.ValueCount > 1)
+            {
+                isWebClient = rKey.GetValue("IswebClient").ToString();
+                isHold = rKey.GetValue("isOnHold").ToString();
+                count = (int)rKey.GetValue("Count");
+                if (isWebClient == "False")
+                {
+                    ControllerObject.isWebClient = false;
+                }
+                else
+                {
+                    ControllerObject.isWebClient = true;
+                }
+
+                if (isHold == "True")
+                {
+                    ControllerObject.ishold = true;
+                    ControllerObject.count = count;
+                }
+                else
+                {
+                    ControllerObject.ishold = false;
+                }
+
+            }
+            if (isHold == "True")
+            {
+                ControllerObject.ishold = true;
+
+
+                //Get oldvalues
+                for (int i = 0; i < count; i++)
+                {
+                    ControllerObject.arraylist.Add(rKey.GetValue(i.ToString()));
+                    ControllerObject.iniArrayList.Add(rKey.GetValue("i" + i.ToString()));
+
+                }
+
+                ControllerObject.count = ControllerObject.arraylist.Count;
+
+                // Set new values
+                if (!String.IsNullOrEmpty(commandLineArgument)) controlerObject.ProcessArgument(commandLineArgument);
+                else controlerObject.Dummy();
+                for (int i = 0; i < ControllerObject.arraylist.Count; i++)
+                {
+                    rKey.SetValue(i.ToString(), ControllerObject.arraylist[i].ToString());
+
+                }
+                for (int i = 0; i < ControllerObject.iniArrayList.Count; i++)
+                {
+                    rKey.SetValue("i" + i.ToString(), ControllerObject.iniArrayList[i].ToString());
+                }
+
+                rKey.SetValue("Count", ControllerObject.arraylist.Count, RegistryValueKind.DWord);
+
+            }
+            else
+            {
+                //Process the command line argument
+                if (!String.IsNullOrEmpty(commandLineArgument)) controlerObject.ProcessArgument(commandLineArgument);
+                else controlerObject.Dummy();
+            }
+            Application.Exit();
+            
+            Process p=System.Diagnostics.Process.GetCurrentProcess();
+            p.Kill();
+            
+
+
+        }
+
+
+
+        public static ControllerApp Instance
+        {
+            get
+            {
+                if (controlerApp == null)
+                {
+                    lock (syncRoot)
+                    {
+                        if (controlerApp == null)
+                            controlerApp = new ControllerApp();
+                    }
+                }
+                return controlerApp;
+            }
+        }
+        #endregion
+        /*Declarations*/
+        #region Singletone
+        static volatile ControllerApp controlerApp;
+        private static object syncRoot = new Object();
+        #endregion
+
+
+        public string fileName = string.Empty;
+        public string iniFileName = string.Empty;
+
+
+        ControllerObject controlerObject = new ControllerObject();
+        long _Compression = 2;
+        long _hRes = 100;
+        long _vRes = 100;
+        private string isWebClient = "False";
+        private string isHold = "False";
+        private int count = 0;
+
+    }
+}
