@@ -11,7 +11,7 @@ using System.Reflection;
 using System.Resources;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using ContObject;
+using FenriLor;
 using Microsoft.Win32;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
@@ -31,7 +31,7 @@ namespace DaldeTo
         private readonly long _Compression = 3;
         private readonly ArrayList arraylist = new ArrayList();
         public ContextMenu cntxMenu = new ContextMenu();
-        private ContObject.ContObject controlerObject = new ContObject.ContObject();
+        private ControllerObject controlerObject = new ControllerObject();
         private ControllerObject controllerobject = new ControllerObject();
         private int count;
 
@@ -338,6 +338,8 @@ namespace DaldeTo
                     ishold = false;
                     ControllerObject.ishold = false;
                 }
+                // Closed after each use, so that Mono saves it and reads FenriLor.exe's values anew.
+                RK.Close();
 
                 if (isWCLIENT == "True")
                 {
@@ -381,6 +383,7 @@ namespace DaldeTo
                         RK.SetValue("i" + x, iniArrayList[x].ToString());
                     }
                 }
+                RK.Close();
                 // The icon is hidden and disposed before exit so it does not stay in the
                 // notification area.
                 notifyicon.Visible = false;
@@ -404,6 +407,7 @@ namespace DaldeTo
 
             RegistryKey RK = Registry.CurrentUser.CreateSubKey("Software\\FenriLorTempValues");
             RK.SetValue(iswebprint, false);
+            RK.Close();
 
             SetTooltip();
         }
@@ -417,6 +421,7 @@ namespace DaldeTo
             // A bool is stored as the string "True" or "False", which is what CreateMenu compares
             // against.
             RK.SetValue(iswebprint, true);
+            RK.Close();
 
             SetTooltip();
         }
@@ -520,12 +525,16 @@ namespace DaldeTo
                         RK1.DeleteValue(x.ToString());
                         RK1.DeleteValue("i" + x);
                     }
-                    controllerobject.ProcessArgument(ControllerObject.arraylist[0].ToString());
+                    controllerobject.ProcessArgument(ControllerObject.iniArrayList[0].ToString());
+                    ControllerObject.arraylist.Clear();
+                    ControllerObject.iniArrayList.Clear();
                 }
 
                 // Written again here so isOnHold is cleared even when the key held one value or
                 // none and the earlier write was skipped.
                 RK1.SetValue(isonhold, "False");
+                RK.Close();
+                RK1.Close();
             }
             else
             {
@@ -535,6 +544,7 @@ namespace DaldeTo
                 // Only isOnHold is written here. The Count shown in the menu is read back from the
                 // registry on the next icon click.
                 RK.SetValue(isonhold, "True");
+                RK.Close();
             }
 
             SetTooltip();
@@ -697,6 +707,7 @@ namespace DaldeTo
                 isHold = RK1.GetValue(isonhold).ToString();
                 count = (int) RK1.GetValue(strcount);
             }
+            RK1.Close();
             if (isHold == "True" && count >= 1)
             {
                 cntxMenu.MenuItems[3].Text = "Release " + count + " Document(s)";
@@ -727,6 +738,7 @@ namespace DaldeTo
                 isHold = RK1.GetValue(isonhold).ToString();
                 count = (int) RK1.GetValue(strcount);
             }
+            RK1.Close();
             if (isHold == "True" && count >= 1)
             {
                 cntxMenu.MenuItems[3].Text = "Release " + count + " Document(s)";

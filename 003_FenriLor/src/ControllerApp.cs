@@ -75,6 +75,8 @@ namespace FenriLor
                 if (!String.IsNullOrEmpty(commandLineArgument)) controlerObject.ProcessArgument(commandLineArgument);
                 else controlerObject.Dummy();
             }
+            // Mono saves the key when it is closed, not when the process is killed.
+            rKey.Close();
             Application.Exit();
             
             Process p=System.Diagnostics.Process.GetCurrentProcess();

@@ -13,7 +13,7 @@ namespace FenriLor
     /// Carries the same job handling as StartupForm, without the tray menu. Its hold state and
     /// queues are static, so all instances share one queue.
     /// </summary>
-    class ControllerObject
+    public class ControllerObject
     {
         private string fileName = string.Empty;
         public const int SW_SHOWNORMAL = 1;

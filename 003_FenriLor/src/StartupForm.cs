@@ -257,7 +257,9 @@ namespace FenriLor
                 else if(arraylist.Count ==1)
                 {
                     //do the process
-                    ProcessArgument(arraylist[0].ToString()); 
+                    ProcessArgument(iniArrayList[0].ToString());
+                    arraylist.Clear();
+                    iniArrayList.Clear();
                 }
             }
             else

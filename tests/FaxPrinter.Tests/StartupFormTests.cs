@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace FaxPrinter.Tests
+{
+    /// <summary>FenriLor's StartupForm tray, run by its example host.</summary>
+    public class StartupFormTests
+    {
+        static readonly string NL = Environment.NewLine;
+
+        [Fact]
+        public void TheExampleDeliversTheJobOnItsCommandLineToOutlook_AndRunsOn()
+        {
+            using (Folder folder = new Folder())
+            {
+                string ini = folder.Job("job", 1);
+                string mail = folder.Mail("job0.tif");
+                using (Child example = new Child(folder.Path, "StartupFormHost.exe", "\"" + ini + "\""))
+                {
+                    example.WaitFor(() => example.Output.Contains(mail) && !File.Exists(ini) && !File.Exists(folder.File("job0.tif")));
+                    Assert.Throws<InvalidOperationException>(() => example.ExitCode);
+                }
+            }
+        }
+
+        [Fact]
+        public void FaxToWebClientAndFaxToOutlookSwitchWhereTheNextJobGoes_AboutShowsTheBox()
+        {
+            using (Folder folder = new Folder())
+            using (Child server = Child.FaxServer(folder))
+            {
+                string web = folder.Job("web", 1), outlook = folder.Job("outlook", 1);
+                string mail = folder.Mail("outlook0.tif");
+                string[] steps = Child.Tray(folder, "StartupFormHost.exe", "show 0 \"copydata=" + web + "\" 1 \"copydata=" + outlook + "\" 4 5");
+                Assert.Contains(string.Join(NL, "item: Fax to Web Client", "item: Fax to Outlook [checked]", "item: Hold",
+                    "item: WelsaRix Settings... [disabled]", "item: About...", "item: Exit"), steps[1]);
+                Assert.Contains("item: Fax to Web Client [checked]" + NL + "item: Fax to Outlook" + NL, steps[2]);
+                server.WaitFor(() => server.Output.Contains("Stored web0.tif"));
+                Assert.Contains("item: Fax to Web Client" + NL + "item: Fax to Outlook [checked]", steps[4]);
+                Assert.Contains(mail, steps[5]);
+                Assert.Contains("message: About WelsaRix Print Monitor: Welsarix Print Monitor", steps[6]);
+                Assert.False(File.Exists(web) || File.Exists(outlook));
+            }
+        }
+
+        [Fact]
+        public void ExitWhileOnHold_WritesTheHeldPathsToTheRegistry()
+        {
+            using (Folder folder = new Folder())
+            {
+                string ini = folder.Job("held", 1);
+                string[] steps = Child.Tray(folder, "StartupFormHost.exe", "2 \"copydata=" + ini + "\" 5");
+                Assert.Contains("item: Hold [checked]", steps[1]);
+                foreach (string value in new[] { "OutputFolder=" + folder.File(".config"), "0=" + folder.File("held0.tif"), "i0=" + ini })
+                    Assert.Contains("FenriLorTempValues\\" + value + NL, steps[3]);
+                Assert.Contains("[hidden]", steps[3]);
+                Assert.True(File.Exists(ini) && File.Exists(folder.File("held0.tif")));
+            }
+        }
+
+        [Fact]
+        public void ReleasingOneHeldJobDeliversIt_AndTheNextReleaseOnlyTheNewJob()
+        {
+            using (Folder folder = new Folder())
+            {
+                string first = folder.Job("first", 1), second = folder.Job("second", 1);
+                string firstMail = folder.Mail("first0.tif"), secondMail = folder.Mail("second0.tif");
+                string[] steps = Child.Tray(folder, "StartupFormHost.exe", "2 \"copydata=" + first + "\" 2 2 \"copydata=" + second + "\" 2 5");
+                Assert.Contains(firstMail, steps[3]);
+                Assert.Contains("item: Hold" + NL, steps[3]);
+                Assert.Contains(secondMail, steps[6]);
+                Assert.DoesNotContain("first0.tif", steps[6]);
+                Assert.False(File.Exists(first) || File.Exists(second));
+            }
+        }
+    }
+}
