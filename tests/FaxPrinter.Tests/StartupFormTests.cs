@@ -19,6 +19,7 @@ namespace FaxPrinter.Tests
                 using (Child example = new Child(folder.Path, "StartupFormHost.exe", "\"" + ini + "\""))
                 {
                     example.WaitFor(() => example.Output.Contains(mail) && !File.Exists(ini) && !File.Exists(folder.File("job0.tif")));
+                    // Still running: the tray stays up after the job.
                     Assert.Throws<InvalidOperationException>(() => example.ExitCode);
                 }
             }
