@@ -15,7 +15,8 @@ namespace FaxPrinter.Tests
             using (Folder folder = new Folder())
             {
                 string[] steps = Child.Tray(folder, "DaldeTo.exe", "show 6 8");
-                Assert.Contains("PrintDisp.exe started", steps[0]);
+                // PrintDisp.exe runs beside the tray, so its line may come at any point.
+                Assert.Contains("PrintDisp.exe started", string.Concat(steps));
                 Assert.Contains(string.Join(NL, "item: Fax to Web Client", "item: Fax to Outlook [checked]", "item: -", "item: Hold", "item: -",
                     "item: DrameZo Settings... [disabled]", "item: About...", "item: -", "item: Exit", "tooltip: Fax to Outlook Selected"), steps[1]);
                 Assert.True(Directory.Exists(folder.File(".config/Welsarix/Temp")));
