@@ -57,6 +57,8 @@ namespace DaldeTo
 
         public DrameZoTray()
         {
+            InitializeComponent();
+
             // CreateDirectory also creates the missing parent, so both branches end with Temp
             // present.
             if (!Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\Welsarix"))
@@ -479,6 +481,9 @@ namespace DaldeTo
                 // just toggled.
                 if (isHold == "True")
                 {
+                    // The registry holds every held job, including those CreateMenu loaded at start.
+                    ControllerObject.arraylist.Clear();
+                    ControllerObject.iniArrayList.Clear();
                     for (int x = 0; x < count; x++)
                     {
                         ControllerObject.arraylist.Add(RK1.GetValue(x.ToString()));

@@ -300,6 +300,10 @@ namespace FenriLor
                         Key.SetValue("i"+i.ToString(), iniArrayList[i].ToString());
                     }
                 }
+                // The values CreateMenu and FenriLor.exe read back, as the DrameZo tray stores them.
+                Key.SetValue("IswebClient", isWebClient);
+                Key.SetValue("isOnHold", ishold);
+                Key.SetValue("Count", cntxMenu.MenuItems[2].Checked ? arraylist.Count : 0, RegistryValueKind.DWord);
                 
                 notifyicon.Visible = false;
                 notifyicon.Dispose();                

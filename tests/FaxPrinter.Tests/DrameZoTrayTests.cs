@@ -100,5 +100,22 @@ namespace FaxPrinter.Tests
                     Assert.False(File.Exists(folder.File(name)), name);
             }
         }
+
+        [Fact]
+        public void AJobHeldBeforeARestart_IsReleasedOnce()
+        {
+            using (Folder folder = new Folder())
+            {
+                string ini = folder.Job("held", 1);
+                string mail = folder.Mail("held0.tif");
+                Child.Tray(folder, "DaldeTo.exe", "3 \"job=" + ini + "\" 8");
+                string[] steps = Child.Tray(folder, "DaldeTo.exe", "show 3 8");
+                Assert.Contains("item: Release 1 Document(s) [checked]", steps[1]);
+                Assert.Contains(mail, steps[2]);
+                Assert.Contains("FenriLorTempValues\\Count=0", steps[2]);
+                Assert.Contains("FenriLorTempValues\\isOnHold=False", steps[2]);
+                Assert.False(File.Exists(ini) || File.Exists(folder.File("held0.tif")));
+            }
+        }
     }
 }

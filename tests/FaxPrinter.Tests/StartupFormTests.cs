@@ -46,17 +46,30 @@ namespace FaxPrinter.Tests
         }
 
         [Fact]
-        public void ExitWhileOnHold_WritesTheHeldPathsToTheRegistry()
+        public void ExitWhileOnHold_KeepsTheHeldJobForTheNextStart_AndFenriLorReadsTheKeyAfterwards()
         {
             using (Folder folder = new Folder())
             {
                 string ini = folder.Job("held", 1);
+                string mail = folder.Mail("held0.tif");
                 string[] steps = Child.Tray(folder, "StartupFormHost.exe", "2 \"copydata=" + ini + "\" 5");
                 Assert.Contains("item: Hold [checked]", steps[1]);
-                foreach (string value in new[] { "OutputFolder=" + folder.File(".config"), "0=" + folder.File("held0.tif"), "i0=" + ini })
+                foreach (string value in new[] { "OutputFolder=" + folder.File(".config"), "0=" + folder.File("held0.tif"), "i0=" + ini,
+                    "IswebClient=False", "isOnHold=True", "Count=1" })
                     Assert.Contains("FenriLorTempValues\\" + value + NL, steps[3]);
                 Assert.Contains("[hidden]", steps[3]);
                 Assert.True(File.Exists(ini) && File.Exists(folder.File("held0.tif")));
+
+                steps = Child.Tray(folder, "StartupFormHost.exe", "show 2 5");
+                Assert.Contains("item: Hold [checked]", steps[1]);
+                Assert.Contains(mail, steps[2]);
+                Assert.False(File.Exists(ini) || File.Exists(folder.File("held0.tif")));
+
+                string next = folder.Job("next", 1);
+                string nextMail = folder.Mail("next0.tif");
+                using (Child fenriLor = new Child(folder.Path, "FenriLor.exe", "\"" + next + "\""))
+                    Assert.Contains(nextMail, fenriLor.WaitForExit());
+                Assert.False(File.Exists(next) || File.Exists(folder.File("next0.tif")));
             }
         }
 
