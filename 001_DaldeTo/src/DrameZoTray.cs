@@ -544,7 +544,8 @@ namespace DaldeTo
             else
             {
                 cntxMenu.MenuItems[3].Checked = true;
-                count += 1;
+                // No document is held yet.
+                count = 0;
                 RegistryKey RK = Registry.CurrentUser.CreateSubKey("Software\\FenriLorTempValues");
                 // Only isOnHold is written here. The Count shown in the menu is read back from the
                 // registry on the next icon click.
@@ -588,6 +589,8 @@ namespace DaldeTo
             {
                 for (int h = 0; h < inputs.Length; h++)
                 {
+                    if (bitmap != null)
+                        bitmap.Dispose();
                     bitmap = (Bitmap) Image.FromFile(inputs[h].Trim());
 
                     FrameDimension frameDimension = new FrameDimension(bitmap.FrameDimensionsList[0]);
@@ -784,6 +787,7 @@ namespace DaldeTo
 
             if ((img.Height != hF) || (img.Width != wF))
             {
+                tempBitmap.Dispose();
                 tempBitmap = new Bitmap(wF, hF);
                 tempBitmap.SetResolution(hRes, vRes);
 

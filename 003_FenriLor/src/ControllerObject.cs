@@ -58,8 +58,8 @@ namespace FenriLor
 
         }
         /// <summary>
-        /// Loads ImgFileName from the ini file, then sends and deletes the image, or queues it with
-        /// its ini path when on hold.
+        /// Loads ImgFileName from the ini file, then sends the image and deletes it once it is sent,
+        /// or queues it with its ini path when on hold.
         /// </summary>
         public void ProcessArgument(string commandLineArgs)
         {
@@ -68,13 +68,13 @@ namespace FenriLor
 
             if (isWebClient && !ishold)
             {
-                LoadWebClient();
-                DeleteFile(fileName, iniFile);
+                if (LoadWebClient())
+                    DeleteFile(fileName, iniFile);
             }
             else if (!isWebClient && !ishold)
             {
-                addattachment(ImgFileName);
-                DeleteFile(ImgFileName, iniFile);
+                if (addattachment(ImgFileName))
+                    DeleteFile(ImgFileName, iniFile);
             }
             else if(ishold)
             {
@@ -85,20 +85,18 @@ namespace FenriLor
         }
 
         /// <summary>
-        /// Sends one merged file, deletes every queued image with its ini file and the merged file,
-        /// then resets the shared queue.
+        /// Sends one merged file and, once it is sent, deletes every queued image with its ini file
+        /// and the merged file, then resets the shared queue.
         /// </summary>
         public void ProcessArgument(string commandLineArgs, int i)
         {
-            if (isWebClient)
+            if (isWebClient && LoadWebClient(commandLineArgs))
             {
-                LoadWebClient(commandLineArgs);
                 DeleteFile(arraylist, iniArrayList);
                 File.Delete(commandLineArgs);
             }
-            else if (!isWebClient)
+            else if (!isWebClient && addattachment(commandLineArgs))
             {
-                addattachment(commandLineArgs);
                 DeleteFile(arraylist, iniArrayList);
                 File.Delete(commandLineArgs);
             }
@@ -107,7 +105,7 @@ namespace FenriLor
             iniArrayList = new ArrayList();
         }
 
-        private void LoadWebClient()
+        private bool LoadWebClient()
         {
             string filename = "\"" + fileName + "\"";
             //Load webclient and send the test file             
@@ -117,9 +115,10 @@ namespace FenriLor
             p.Start();
             // Waits for the client to exit, so that the image is deleted only afterwards.
             p.WaitForExit();
-
+            // The web client exits with 0 only when it has sent the file.
+            return p.ExitCode == 0;
         }
-        private void LoadWebClient(string commandlineArguments)
+        private bool LoadWebClient(string commandlineArguments)
         {
             string filename = "\"" + commandlineArguments + "\"";
             //Load webclient and send the test file             
@@ -128,9 +127,13 @@ namespace FenriLor
             p.StartInfo.FileName = Path.GetDirectoryName(Application.ExecutablePath) + "\\WebPrint.exe";
             p.Start();
             p.WaitForExit();
-
+            // The web client exits with 0 only when it has sent the file.
+            return p.ExitCode == 0;
         }
-        private void addattachment(string filename)
+        /// <summary>
+        /// False when the message could not be made, so that the caller keeps the files.
+        /// </summary>
+        private bool addattachment(string filename)
         {
             try
             {
@@ -147,10 +150,12 @@ namespace FenriLor
                 
                 // Modal: returns only when the message window closes.
                 oMsg.Display(true);
+                return true;
             }
             catch (Exception)
             {
                 MessageBox.Show("Microsoft Outlook is not installed."); 
+                return false;
             }
         }
 

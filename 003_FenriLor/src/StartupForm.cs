@@ -73,7 +73,7 @@ namespace FenriLor
         [StructLayout(LayoutKind.Sequential)]
         public struct COPYDATASTRUCT
         {
-            public uint dwData;
+            public IntPtr dwData;
             public uint cbData;
             public IntPtr lpData;
         }        
@@ -266,7 +266,8 @@ namespace FenriLor
             {
                 ishold = true;
                 cntxMenu.MenuItems[2].Checked = true;
-                count++;
+                // No document is held yet.
+                count = 0;
             }
         }
 
@@ -343,6 +344,8 @@ namespace FenriLor
                     string fileName;
                     fileName = inputs[i].Trim();
                     
+                    if (img != null)
+                        img.Dispose();
                     img = (Bitmap)Image.FromFile(fileName);
 
                     // Frames are counted along the image's first frame dimension, but they are
@@ -479,6 +482,7 @@ namespace FenriLor
             Bitmap res = (Bitmap)img.Clone();
             if (img.Height != height || img.Width != width)
             {
+                res.Dispose();
                 res = new Bitmap(width, height);
                 res.SetResolution(hRes, vRes);
                 using (Graphics gr = Graphics.FromImage(res))
@@ -696,13 +700,13 @@ namespace FenriLor
 
             if (isWebClient && !ishold)
             {
-                LoadWebClient();
-                DeleteFile(fileName, iniFile);
+                if (LoadWebClient())
+                    DeleteFile(fileName, iniFile);
             }
             else if (!isWebClient && !ishold)
             {
-                addattachment(ImgFileName);
-                DeleteFile(ImgFileName, iniFile);
+                if (addattachment(ImgFileName))
+                    DeleteFile(ImgFileName, iniFile);
             }
             else if (ishold)
             {
@@ -714,20 +718,19 @@ namespace FenriLor
         }
         
         /// <summary>
-        /// Delivers the merged file, deletes all held images with their ini files and the merged
-        /// file, then empties the queue. The int parameter only selects this overload.
+        /// Delivers the merged file and, once it is delivered, deletes all held images with their ini
+        /// files and the merged file, then empties the queue. The int parameter only selects this
+        /// overload.
         /// </summary>
         public void ProcessArgument(string commandLineArgs, int i)
         {
-            if (isWebClient)
+            if (isWebClient && LoadWebClient(commandLineArgs))
             {
-                LoadWebClient(commandLineArgs);
                 DeleteFile(arraylist, iniArrayList);
                 File.Delete(commandLineArgs);
             }
-            else if (!isWebClient)
+            else if (!isWebClient && addattachment(commandLineArgs))
             {
-                addattachment(commandLineArgs);
                 DeleteFile(arraylist, iniArrayList);
                 File.Delete(commandLineArgs);
             }
@@ -738,7 +741,7 @@ namespace FenriLor
             iniArrayList = new ArrayList();
         }
 
-        private void LoadWebClient()
+        private bool LoadWebClient()
         {
             // Quoted so that paths with spaces reach the web client as one argument.
             string filename = "\"" + ImgFileName + "\"";
@@ -750,9 +753,10 @@ namespace FenriLor
             // Blocks the UI thread until the client exits, so that the image is deleted only after
             // the client is done with it.
             p.WaitForExit();
-
+            // The web client exits with 0 only when it has sent the file.
+            return p.ExitCode == 0;
         }
-        private void LoadWebClient(string commandlineArguments)
+        private bool LoadWebClient(string commandlineArguments)
         {
             string filename = "\"" + commandlineArguments + "\"";
             //Load webclient and send the test file             
@@ -761,15 +765,16 @@ namespace FenriLor
             p.StartInfo.FileName = Path.GetDirectoryName(Application.ExecutablePath) + "\\WebPrint.exe";
             p.Start();
             p.WaitForExit();
-
+            // The web client exits with 0 only when it has sent the file.
+            return p.ExitCode == 0;
         }
 
         /// <summary>
         /// Opens a new mail message with the file attached by value. Display(true) is modal, so the
         /// caller's deletion waits until the message window closes. Any failure, not only a missing
-        /// Outlook, shows the same message.
+        /// Outlook, shows the same message and returns false, so that the caller keeps the files.
         /// </summary>
-        private void addattachment(string filename)
+        private bool addattachment(string filename)
         {
             try
             {
@@ -786,10 +791,12 @@ namespace FenriLor
                                                         (sSource, iAttachType, iPosition, sDisplayName);
                 
                 oMsg.Display(true);
+                return true;
             }
             catch (Exception)
             {
                 MessageBox.Show("Microsoft Outlook is not installed."); 
+                return false;
             }
         }
 
@@ -862,7 +869,6 @@ namespace FenriLor
                 // many entries as arraylist.
                 for (int i = 0; i < arraylist.Count; i++)
                 {
-                    MessageBox.Show(arraylist[i].ToString());
                     DeleteFile(arraylist[i].ToString(), iniArrayList[i].ToString());
 
 
@@ -886,14 +892,13 @@ namespace FenriLor
                     {
                         COPYDATASTRUCT cds = new COPYDATASTRUCT();
                         cds = (COPYDATASTRUCT)m.GetLParam(cds.GetType());
-                        if (def_TagWndMsgID == cds.dwData)
+                        if (def_TagWndMsgID == (long)cds.dwData)
                             ProcessArgument(Marshal.PtrToStringAnsi(cds.lpData));
                         break;
                     }
                 case def_TagWndMsgID:
                     {
-                        // Only loads the ini; nothing is sent or queued on this path.
-                        LoadInfoFromIni(Clipboard.GetData(def_ClipboardFormat).ToString());
+                        ProcessArgument(Clipboard.GetData(def_ClipboardFormat).ToString());
                         break;
                     }
                 default:

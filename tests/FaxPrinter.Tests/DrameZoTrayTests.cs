@@ -102,6 +102,22 @@ namespace FaxPrinter.Tests
         }
 
         [Fact]
+        public void AHeldJobOutlookCannotTake_AndAJobTheFaxServerDoesNotGet_KeepTheirFiles()
+        {
+            // No fax server runs, and the held job's TIFF is gone.
+            using (Folder folder = new Folder())
+            {
+                string gone = folder.Job("gone", 1), web = folder.Job("web", 1);
+                File.Delete(folder.File("gone0.tif"));
+                string[] steps = Child.Tray(folder, "DaldeTo.exe", "3 \"job=" + gone + "\" icon 3 0 \"job=" + web + "\" 8");
+                Assert.Contains("message: : Microsoft Outlook is not installed.", steps[4]);
+                Assert.True(File.Exists(gone));
+                Assert.Contains("could not be sent", steps[6]);
+                Assert.True(File.Exists(web) && File.Exists(folder.File("web0.tif")));
+            }
+        }
+
+        [Fact]
         public void AJobHeldBeforeARestart_IsReleasedOnce()
         {
             using (Folder folder = new Folder())

@@ -46,6 +46,25 @@ namespace FaxPrinter.Tests
         }
 
         [Fact]
+        public void AJobNamedInTheClipboardGoesToOutlook_AndAJobThatIsNotSentKeepsItsFiles()
+        {
+            // No fax server runs, and one job's TIFF is gone, so Outlook cannot take it.
+            using (Folder folder = new Folder())
+            {
+                string clip = folder.Job("clip", 1), gone = folder.Job("gone", 1), web = folder.Job("web", 1);
+                string mail = folder.Mail("clip0.tif");
+                File.Delete(folder.File("gone0.tif"));
+                string[] steps = Child.Tray(folder, "StartupFormHost.exe", "\"clipboard=" + clip + "\" \"copydata=" + gone + "\" 0 \"copydata=" + web + "\" 5");
+                Assert.Contains(mail, steps[1]);
+                Assert.False(File.Exists(clip) || File.Exists(folder.File("clip0.tif")));
+                Assert.Contains("message: : Microsoft Outlook is not installed.", steps[2]);
+                Assert.True(File.Exists(gone));
+                Assert.Contains("could not be sent", steps[4]);
+                Assert.True(File.Exists(web) && File.Exists(folder.File("web0.tif")));
+            }
+        }
+
+        [Fact]
         public void ExitWhileOnHold_KeepsTheHeldJobForTheNextStart_AndFenriLorReadsTheKeyAfterwards()
         {
             using (Folder folder = new Folder())

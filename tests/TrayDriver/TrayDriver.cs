@@ -3,8 +3,9 @@
 // message box that shows, and prints the menu, the tooltip and the registry after every step.
 // Usage: TrayDriver.exe JOB.INI|"" PROGRAM.exe STEP... (StartupForm takes JOB.INI from this command line)
 // A step is a menu item's index (clicked), "icon" (the tray icon clicked), "job=INI" (FenriLor.exe
-// run with INI and waited for) or "copydata=INI" (a WM_COPYDATA message carrying INI); any other
-// step only prints.
+// run with INI and waited for), "copydata=INI" (a WM_COPYDATA message carrying INI, laid out as
+// Windows lays it out) or "clipboard=INI" (INI in the clipboard, then the message that names it); any
+// other step only prints.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -23,7 +24,7 @@ static class TrayDriver
     [StructLayout(LayoutKind.Sequential)]
     struct CopyData
     {
-        public uint dwData;
+        public IntPtr dwData;
         public uint cbData;
         public IntPtr lpData;
     }
@@ -93,14 +94,24 @@ static class TrayDriver
         else if (step.StartsWith("copydata="))
         {
             CopyData data = new CopyData();
-            data.dwData = 0x8000;
+            data.dwData = (IntPtr)0x8000;
             data.lpData = Marshal.StringToHGlobalAnsi(step.Substring(9));
             data.cbData = (uint)step.Length - 8;
             IntPtr pointer = Marshal.AllocHGlobal(Marshal.SizeOf(data));
             Marshal.StructureToPtr(data, pointer, false);
-            object[] message = { Message.Create(tray.Handle, 0x4A, IntPtr.Zero, pointer) };
-            typeof(Control).GetMethod("WndProc", Hidden).Invoke(tray, message);
+            Send(0x4A, pointer);
         }
+        else if (step.StartsWith("clipboard="))
+        {
+            Clipboard.SetData("Your Virtual Printer Example Clipboard Format", step.Substring(10));
+            Send(0x8000, IntPtr.Zero);
+        }
+    }
+
+    static void Send(int message, IntPtr lParam)
+    {
+        object[] arguments = { Message.Create(tray.Handle, message, IntPtr.Zero, lParam) };
+        typeof(Control).GetMethod("WndProc", Hidden).Invoke(tray, arguments);
     }
 
     static ContextMenu Menu()
