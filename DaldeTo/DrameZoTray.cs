@@ -31,8 +31,7 @@ namespace DaldeTo
         private readonly long _Compression = 3;
         private readonly ArrayList arraylist = new ArrayList();
         public ContextMenu cntxMenu = new ContextMenu();
-        private ControllerObject controlerObject = new ControllerObject();
-        private ControllerObject controllerobject = new ControllerObject();
+        private ControllerObject controllerObject = new ControllerObject();
         private int count;
 
         public string fileName = string.Empty;
@@ -517,7 +516,7 @@ namespace DaldeTo
                         RK1.DeleteValue(x.ToString());
                         RK1.DeleteValue("i" + x);
                     }
-                    controllerobject.ProcessArgument(sFileName, 1);
+                    controllerObject.ProcessArgument(sFileName, 1);
                 }
 
                     //===Added for direct print of one document on release of Hold menu item
@@ -530,7 +529,7 @@ namespace DaldeTo
                         RK1.DeleteValue(x.ToString());
                         RK1.DeleteValue("i" + x);
                     }
-                    controllerobject.ProcessArgument(ControllerObject.iniArrayList[0].ToString());
+                    controllerObject.ProcessArgument(ControllerObject.iniArrayList[0].ToString());
                     ControllerObject.arraylist.Clear();
                     ControllerObject.iniArrayList.Clear();
                 }

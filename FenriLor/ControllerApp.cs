@@ -54,8 +54,8 @@ namespace FenriLor
                 ControllerObject.count = ControllerObject.arraylist.Count;
 
                 // Set new values
-                if (!String.IsNullOrEmpty(commandLineArgument)) controlerObject.ProcessArgument(commandLineArgument);
-                else controlerObject.Dummy();
+                if (!String.IsNullOrEmpty(commandLineArgument)) controllerObject.ProcessArgument(commandLineArgument);
+                else controllerObject.Dummy();
                 for (int i = 0; i < ControllerObject.arraylist.Count; i++)
                 {
                     rKey.SetValue(i.ToString(), ControllerObject.arraylist[i].ToString());
@@ -72,8 +72,8 @@ namespace FenriLor
             else
             {
                 //Process the command line argument
-                if (!String.IsNullOrEmpty(commandLineArgument)) controlerObject.ProcessArgument(commandLineArgument);
-                else controlerObject.Dummy();
+                if (!String.IsNullOrEmpty(commandLineArgument)) controllerObject.ProcessArgument(commandLineArgument);
+                else controllerObject.Dummy();
             }
             // Mono saves the key when it is closed, not when the process is killed.
             rKey.Close();
@@ -92,21 +92,21 @@ namespace FenriLor
         {
             get
             {
-                if (controlerApp == null)
+                if (controllerApp == null)
                 {
                     lock (syncRoot)
                     {
-                        if (controlerApp == null)
-                            controlerApp = new ControllerApp();
+                        if (controllerApp == null)
+                            controllerApp = new ControllerApp();
                     }
                 }
-                return controlerApp;
+                return controllerApp;
             }
         }
         #endregion
         /*Declarations*/
-        #region Singletone
-        static volatile ControllerApp controlerApp;
+        #region Singleton
+        static volatile ControllerApp controllerApp;
         private static object syncRoot = new Object();
         #endregion
 
@@ -115,7 +115,7 @@ namespace FenriLor
         public string iniFileName = string.Empty;
 
 
-        ControllerObject controlerObject = new ControllerObject();
+        ControllerObject controllerObject = new ControllerObject();
         long _Compression = 2;
         long _hRes = 100;
         long _vRes = 100;

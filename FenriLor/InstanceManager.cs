@@ -67,9 +67,9 @@ namespace FenriLor
         }
 
         /// <summary>
-        /// Send Command line instruction to the rinning instance
+        /// Send Command line instruction to the running instance
         /// </summary>
-        public static void SendValueTorunningInstance(string value)
+        public static void SendValueToRunningInstance(string value)
         {
             // Create temporary IPC channel
             IpcChannel ipcChannel = CreateIpcChannel(IpcClientName);
