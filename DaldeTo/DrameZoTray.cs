@@ -29,7 +29,7 @@ namespace DaldeTo
     {
         //TIFF-CCITT-G3
         private readonly long _Compression = 3;
-        private readonly ArrayList arraylist = new ArrayList();
+        private readonly ArrayList imageArrayList = new ArrayList();
         public ContextMenu cntxMenu = new ContextMenu();
         private ControllerObject controllerObject = new ControllerObject();
         private int count;
@@ -329,7 +329,7 @@ namespace DaldeTo
                     // "i0", "i1", and so on. They are read back in that order.
                     for (int x = 0; x < cnt; x++)
                     {
-                        ControllerObject.arraylist.Add(RK.GetValue(x.ToString()));
+                        ControllerObject.imageArrayList.Add(RK.GetValue(x.ToString()));
                         ControllerObject.iniArrayList.Add(RK.GetValue("i" + x));
                     }
                 }
@@ -375,9 +375,9 @@ namespace DaldeTo
                 // start.
                 if (cntxMenu.MenuItems[3].Checked)
                 {
-                    for (int x = 0; x < arraylist.Count; x++)
+                    for (int x = 0; x < imageArrayList.Count; x++)
                     {
-                        RK.SetValue(x.ToString(), arraylist[x].ToString());
+                        RK.SetValue(x.ToString(), imageArrayList[x].ToString());
                     }
                     for (int x = 0; x < iniArrayList.Count; x++)
                     {
@@ -481,11 +481,11 @@ namespace DaldeTo
                 if (isHold == "True")
                 {
                     // The registry holds every held job, including those CreateMenu loaded at start.
-                    ControllerObject.arraylist.Clear();
+                    ControllerObject.imageArrayList.Clear();
                     ControllerObject.iniArrayList.Clear();
                     for (int x = 0; x < count; x++)
                     {
-                        ControllerObject.arraylist.Add(RK1.GetValue(x.ToString()));
+                        ControllerObject.imageArrayList.Add(RK1.GetValue(x.ToString()));
                         ControllerObject.iniArrayList.Add(RK1.GetValue("i" + x));
                     }
                 }
@@ -498,11 +498,11 @@ namespace DaldeTo
 
                 // Two or more held files are merged into one TIFF. Exactly one is passed on as it
                 // is, without re-encoding. With none, nothing is sent.
-                if (ControllerObject.arraylist.Count > 1)
+                if (ControllerObject.imageArrayList.Count > 1)
                 {
-                    var oToArray = ControllerObject.arraylist.ToArray();
+                    var oToArray = ControllerObject.imageArrayList.ToArray();
 
-                    var strToArray = (string[]) ControllerObject.arraylist.ToArray(typeof (string));
+                    var strToArray = (string[]) ControllerObject.imageArrayList.ToArray(typeof (string));
 
                     JoinTiff(strToArray, sFileName, false);
 
@@ -521,7 +521,7 @@ namespace DaldeTo
 
                     //===Added for direct print of one document on release of Hold menu item
 
-                else if (ControllerObject.arraylist.Count == 1)
+                else if (ControllerObject.imageArrayList.Count == 1)
                 {
                     RK1.SetValue("Count", 0, RegistryValueKind.DWord);
                     for (int x = 0; x < count; x++)
@@ -530,7 +530,7 @@ namespace DaldeTo
                         RK1.DeleteValue("i" + x);
                     }
                     controllerObject.ProcessArgument(ControllerObject.iniArrayList[0].ToString());
-                    ControllerObject.arraylist.Clear();
+                    ControllerObject.imageArrayList.Clear();
                     ControllerObject.iniArrayList.Clear();
                 }
 

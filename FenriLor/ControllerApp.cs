@@ -46,19 +46,19 @@ namespace FenriLor
                 //Get oldvalues
                 for (int i = 0; i < count; i++)
                 {
-                    ControllerObject.arraylist.Add(rKey.GetValue(i.ToString()));
+                    ControllerObject.imageArrayList.Add(rKey.GetValue(i.ToString()));
                     ControllerObject.iniArrayList.Add(rKey.GetValue("i" + i.ToString()));
 
                 }
 
-                ControllerObject.count = ControllerObject.arraylist.Count;
+                ControllerObject.count = ControllerObject.imageArrayList.Count;
 
                 // Set new values
                 if (!String.IsNullOrEmpty(commandLineArgument)) controllerObject.ProcessArgument(commandLineArgument);
                 else controllerObject.Dummy();
-                for (int i = 0; i < ControllerObject.arraylist.Count; i++)
+                for (int i = 0; i < ControllerObject.imageArrayList.Count; i++)
                 {
-                    rKey.SetValue(i.ToString(), ControllerObject.arraylist[i].ToString());
+                    rKey.SetValue(i.ToString(), ControllerObject.imageArrayList[i].ToString());
 
                 }
                 for (int i = 0; i < ControllerObject.iniArrayList.Count; i++)
@@ -66,7 +66,7 @@ namespace FenriLor
                     rKey.SetValue("i" + i.ToString(), ControllerObject.iniArrayList[i].ToString());
                 }
 
-                rKey.SetValue("Count", ControllerObject.arraylist.Count, RegistryValueKind.DWord);
+                rKey.SetValue("Count", ControllerObject.imageArrayList.Count, RegistryValueKind.DWord);
 
             }
             else

@@ -79,7 +79,7 @@ namespace FenriLor
             else if(ishold)
             {
                 count++;
-                arraylist.Add(ImgFileName);
+                imageArrayList.Add(ImgFileName);
                 iniArrayList.Add(iniFile);
             }
         }
@@ -92,16 +92,16 @@ namespace FenriLor
         {
             if (isWebClient && LoadWebClient(commandLineArgs))
             {
-                DeleteFile(arraylist, iniArrayList);
+                DeleteFile(imageArrayList, iniArrayList);
                 File.Delete(commandLineArgs);
             }
             else if (!isWebClient && addattachment(commandLineArgs))
             {
-                DeleteFile(arraylist, iniArrayList);
+                DeleteFile(imageArrayList, iniArrayList);
                 File.Delete(commandLineArgs);
             }
             count = 0;
-            arraylist = new ArrayList();
+            imageArrayList = new ArrayList();
             iniArrayList = new ArrayList();
         }
 
@@ -221,9 +221,9 @@ namespace FenriLor
             {
                 // Uses the static lists and ignores both parameters; the two lists must be
                 // index-aligned.
-                for (int i = 0; i < arraylist.Count; i++)
+                for (int i = 0; i < imageArrayList.Count; i++)
                 {
-                    DeleteFile(arraylist[i].ToString(), iniArrayList[i].ToString());
+                    DeleteFile(imageArrayList[i].ToString(), iniArrayList[i].ToString());
 
 
                 }
@@ -240,7 +240,7 @@ namespace FenriLor
         public static bool isWebClient = false;
         public static bool ishold = false;
         public static int count = 0;
-        public static ArrayList arraylist = new ArrayList();
+        public static ArrayList imageArrayList = new ArrayList();
         public static ArrayList iniArrayList = new ArrayList();
     }
 }

@@ -57,7 +57,7 @@ namespace FenriLor
         /// Held image paths. Each entry must stay index-aligned with iniArrayList, because the bulk
         /// DeleteFile pairs them by position.
         /// </summary>
-        public ArrayList arraylist = new ArrayList();
+        public ArrayList imageArrayList = new ArrayList();
         public ArrayList iniArrayList = new ArrayList();
         
         [DllImport("shell32.dll", EntryPoint = "ShellExecute", CharSet = CharSet.Auto)]
@@ -181,7 +181,7 @@ namespace FenriLor
                     {
                         // Held images are stored under "0", "1", …, and their ini files under
                         // "i0", "i1", ….
-                        arraylist.Add(Key.GetValue(i.ToString()));
+                        imageArrayList.Add(Key.GetValue(i.ToString()));
                         iniArrayList.Add(Key.GetValue("i"+i.ToString()));
                     }
                 }
@@ -244,21 +244,21 @@ namespace FenriLor
                 ishold = false;
                 cntxMenu.MenuItems[2].Checked = false;
          
-                if(arraylist.Count > 1)
+                if(imageArrayList.Count > 1)
                 {
-                    object[] array = arraylist.ToArray();
-                    string[] arrayListToArray = (string[])arraylist.ToArray(typeof(string));
+                    object[] array = imageArrayList.ToArray();
+                    string[] arrayListToArray = (string[])imageArrayList.ToArray(typeof(string));
                     // manipulateTif is false, so pages are only converted to 1 bpp, not rotated or
                     // rescaled.
                     JoinTiff(arrayListToArray, filename, false);
                     //load the process
                     ProcessArgument(filename,1); 
                 }
-                else if(arraylist.Count ==1)
+                else if(imageArrayList.Count ==1)
                 {
                     //do the process
                     ProcessArgument(iniArrayList[0].ToString());
-                    arraylist.Clear();
+                    imageArrayList.Clear();
                     iniArrayList.Clear();
                 }
             }
@@ -292,9 +292,9 @@ namespace FenriLor
                 // restored by CreateMenu on the next start.
                 if (cntxMenu.MenuItems[2].Checked)
                 {
-                    for (int i = 0; i < arraylist.Count; i++)
+                    for (int i = 0; i < imageArrayList.Count; i++)
                     {
-                        Key.SetValue(i.ToString(), arraylist[i].ToString());
+                        Key.SetValue(i.ToString(), imageArrayList[i].ToString());
                     }
                     for (int i = 0; i < iniArrayList.Count; i++)
                     {
@@ -304,7 +304,7 @@ namespace FenriLor
                 // The values CreateMenu and FenriLor.exe read back, as the DrameZo tray stores them.
                 Key.SetValue("IswebClient", isWebClient);
                 Key.SetValue("isOnHold", ishold);
-                Key.SetValue("Count", cntxMenu.MenuItems[2].Checked ? arraylist.Count : 0, RegistryValueKind.DWord);
+                Key.SetValue("Count", cntxMenu.MenuItems[2].Checked ? imageArrayList.Count : 0, RegistryValueKind.DWord);
                 
                 notifyicon.Visible = false;
                 notifyicon.Dispose();                
@@ -712,7 +712,7 @@ namespace FenriLor
             {
                 // Image and ini path are added together to keep both lists aligned.
                 count++;
-                arraylist.Add(ImgFileName);
+                imageArrayList.Add(ImgFileName);
                 iniArrayList.Add(iniFile);
             }
         }
@@ -726,18 +726,18 @@ namespace FenriLor
         {
             if (isWebClient && LoadWebClient(commandLineArgs))
             {
-                DeleteFile(arraylist, iniArrayList);
+                DeleteFile(imageArrayList, iniArrayList);
                 File.Delete(commandLineArgs);
             }
             else if (!isWebClient && addattachment(commandLineArgs))
             {
-                DeleteFile(arraylist, iniArrayList);
+                DeleteFile(imageArrayList, iniArrayList);
                 File.Delete(commandLineArgs);
             }
             
             // The lists are replaced, not cleared.
             count = 0;
-            arraylist = new ArrayList();
+            imageArrayList = new ArrayList();
             iniArrayList = new ArrayList();
         }
 
@@ -866,10 +866,10 @@ namespace FenriLor
             try
             {
                 // Iterates over the fields, not the parameters. iniArrayList must have at least as
-                // many entries as arraylist.
-                for (int i = 0; i < arraylist.Count; i++)
+                // many entries as imageArrayList.
+                for (int i = 0; i < imageArrayList.Count; i++)
                 {
-                    DeleteFile(arraylist[i].ToString(), iniArrayList[i].ToString());
+                    DeleteFile(imageArrayList[i].ToString(), iniArrayList[i].ToString());
 
 
                 }
