@@ -45,12 +45,12 @@ namespace DaldeTo
         public string iniFileName = string.Empty;
         private bool ishold;
         private string isHold = "False";
-        private readonly string isonhold = "isOnHold";
+        private readonly string isOnHoldName = "isOnHold";
         private bool iswebclient;
         private string isWebClient = "False";
-        private readonly string iswebprint = "IswebClient";
+        private readonly string isWebClientName = "IswebClient";
         public NotifyIcon notifyicon = new NotifyIcon();
-        private readonly string strcount = "Count";
+        private readonly string countName = "Count";
         private readonly long _vRes = 100;
         private System.ComponentModel.IContainer components = null;
 
@@ -277,13 +277,11 @@ namespace DaldeTo
         {
             try
             {
-                // This local isHold hides the field of the same name. Only the assignment below
-                // copies it into the field.
-                string isWCLIENT = "False", isHold = "False";
+                string webClientValue = "False", holdValue = "False";
                 int cnt = 0;
 
-                Assembly ass = Assembly.GetExecutingAssembly();
-                ResourceManager rm = new ResourceManager("DaldeTo.Properties.Resources", ass);
+                Assembly assembly = Assembly.GetExecutingAssembly();
+                ResourceManager rm = new ResourceManager("DaldeTo.Properties.Resources", assembly);
 
                 notifyicon.Icon = (Icon) rm.GetObject("printer");
                 notifyicon.Visible = true;
@@ -306,20 +304,20 @@ namespace DaldeTo
                 // GetValue returns null for a missing name and ToString would then throw.
                 if (RK.ValueCount > 1)
                 {
-                    isWCLIENT = RK.GetValue(iswebprint).ToString();
-                    isHold = RK.GetValue(isonhold).ToString();
+                    webClientValue = RK.GetValue(isWebClientName).ToString();
+                    holdValue = RK.GetValue(isOnHoldName).ToString();
                     // Count must be stored as a DWORD; a string value makes this unboxing cast
                     // throw. Hold_Click writes it as a DWORD.
-                    cnt = (int) RK.GetValue(strcount);
-                    this.isHold = isHold;
+                    cnt = (int) RK.GetValue(countName);
+                    isHold = holdValue;
                 }
 
-                if (isHold == "True" && cnt >= 1)
+                if (holdValue == "True" && cnt >= 1)
                 {
                     cntxMenu.MenuItems[3].Text = "Release " + cnt + " Document(s)";
                 }
 
-                if (isHold == "True")
+                if (holdValue == "True")
                 {
                     cntxMenu.MenuItems[3].Checked = true;
                     ishold = true;
@@ -342,7 +340,7 @@ namespace DaldeTo
                 // Closed after each use, so that Mono saves it and reads FenriLor.exe's values anew.
                 RK.Close();
 
-                if (isWCLIENT == "True")
+                if (webClientValue == "True")
                 {
                     cntxMenu.MenuItems[0].Checked = true;
                     iswebclient = true;
@@ -407,7 +405,7 @@ namespace DaldeTo
             cntxMenu.MenuItems[0].Checked = false;
 
             RegistryKey RK = Registry.CurrentUser.CreateSubKey("Software\\FenriLorTempValues");
-            RK.SetValue(iswebprint, false);
+            RK.SetValue(isWebClientName, false);
             RK.Close();
 
             SetTooltip();
@@ -421,7 +419,7 @@ namespace DaldeTo
             RegistryKey RK = Registry.CurrentUser.CreateSubKey("Software\\FenriLorTempValues");
             // A bool is stored as the string "True" or "False", which is what CreateMenu compares
             // against.
-            RK.SetValue(iswebprint, true);
+            RK.SetValue(isWebClientName, true);
             RK.Close();
 
             SetTooltip();
@@ -467,10 +465,10 @@ namespace DaldeTo
                 RegistryKey RK1 = Registry.CurrentUser.CreateSubKey("Software\\FenriLorTempValues");
                 if (RK1.ValueCount > 1)
                 {
-                    isWebClient = RK1.GetValue(iswebprint).ToString();
-                    isHold = RK1.GetValue(isonhold).ToString();
-                    count = (int) RK1.GetValue(strcount);
-                    RK1.SetValue(isonhold, "False");
+                    isWebClient = RK1.GetValue(isWebClientName).ToString();
+                    isHold = RK1.GetValue(isOnHoldName).ToString();
+                    count = (int) RK1.GetValue(countName);
+                    RK1.SetValue(isOnHoldName, "False");
                 }
                 if (isWebClient == "True")
                     ControllerObject.isWebClient = true;
@@ -510,7 +508,7 @@ namespace DaldeTo
                     // DeleteValue throws for a missing name, so every numbered value up to count
                     // must exist. count is the registry value read above, or its previous value
                     // when the key held one value or none.
-                    RK1.SetValue("Count", 0, RegistryValueKind.DWord);
+                    RK1.SetValue(countName, 0, RegistryValueKind.DWord);
                     for (int x = 0; x < count; x++)
                     {
                         RK1.DeleteValue(x.ToString());
@@ -523,7 +521,7 @@ namespace DaldeTo
 
                 else if (ControllerObject.imageArrayList.Count == 1)
                 {
-                    RK1.SetValue("Count", 0, RegistryValueKind.DWord);
+                    RK1.SetValue(countName, 0, RegistryValueKind.DWord);
                     for (int x = 0; x < count; x++)
                     {
                         RK1.DeleteValue(x.ToString());
@@ -536,7 +534,7 @@ namespace DaldeTo
 
                 // Written again here so isOnHold is cleared even when the key held one value or
                 // none and the earlier write was skipped.
-                RK1.SetValue(isonhold, "False");
+                RK1.SetValue(isOnHoldName, "False");
                 RK.Close();
                 RK1.Close();
             }
@@ -548,7 +546,7 @@ namespace DaldeTo
                 RegistryKey RK = Registry.CurrentUser.CreateSubKey("Software\\FenriLorTempValues");
                 // Only isOnHold is written here. The Count shown in the menu is read back from the
                 // registry on the next icon click.
-                RK.SetValue(isonhold, "True");
+                RK.SetValue(isOnHoldName, "True");
                 RK.Close();
             }
 
@@ -711,8 +709,8 @@ namespace DaldeTo
             RegistryKey RK1 = Registry.CurrentUser.CreateSubKey("Software\\FenriLorTempValues");
             if (RK1.ValueCount > 1)
             {
-                isHold = RK1.GetValue(isonhold).ToString();
-                count = (int) RK1.GetValue(strcount);
+                isHold = RK1.GetValue(isOnHoldName).ToString();
+                count = (int) RK1.GetValue(countName);
             }
             RK1.Close();
             if (isHold == "True" && count >= 1)
@@ -742,8 +740,8 @@ namespace DaldeTo
             RegistryKey RK1 = Registry.CurrentUser.CreateSubKey("Software\\FenriLorTempValues");
             if (RK1.ValueCount > 1)
             {
-                isHold = RK1.GetValue(isonhold).ToString();
-                count = (int) RK1.GetValue(strcount);
+                isHold = RK1.GetValue(isOnHoldName).ToString();
+                count = (int) RK1.GetValue(countName);
             }
             RK1.Close();
             if (isHold == "True" && count >= 1)

@@ -139,8 +139,8 @@ namespace FenriLor
         {
             try
             {
-                string isWebclient = "False";
-                string isOnHold = "False";
+                string webClientValue = "False";
+                string holdValue = "False";
                 int iCount = 0;
 
                 //Change the icon
@@ -166,14 +166,14 @@ namespace FenriLor
                 // key leaves the defaults of not on hold, mail delivery and zero held jobs.
                 if (Key.ValueCount>1)
                 {
-                    isWebclient = Key.GetValue("IswebClient").ToString();
-                    isOnHold = Key.GetValue("isOnHold").ToString();
+                    webClientValue = Key.GetValue("IswebClient").ToString();
+                    holdValue = Key.GetValue("isOnHold").ToString();
                     // Cast requires "Count" to be stored as a DWORD; a string value would throw
                     // here.
                     iCount = (int)Key.GetValue("Count");
                 }
 
-                if (isOnHold == "True")
+                if (holdValue == "True")
                 {
                     cntxMenu.MenuItems[2].Checked = true;
                     ishold = true;
@@ -190,7 +190,7 @@ namespace FenriLor
                     cntxMenu.MenuItems[2].Checked = false;
                     ishold = false;
                 }
-                if (isWebclient == "True")
+                if (webClientValue == "True")
                 {
                     cntxMenu.MenuItems[0].Checked = true;
                     isWebClient = true;
