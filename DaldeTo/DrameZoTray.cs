@@ -193,25 +193,24 @@ namespace DaldeTo
                         rInd = r.Next(4);
 
                         // In 32bpp ARGB memory each pixel is stored as blue, green, red, alpha.
-                        // Only the first three bytes are read, whatever the variable names
-                        // suggest.
-                        byte sA = (byte) (sBuffer[sIndex] & pLimit);
-                        byte sB = (byte) (sBuffer[sIndex + 1] & pLimit);
-                        byte sG = (byte) (sBuffer[sIndex + 1] & sBuffer[sIndex + 2] & dType[rInd]);
-                        byte sR = (byte) (sBuffer[sIndex] & sBuffer[sIndex + 1] & sBuffer[sIndex + 2] & dType[rInd]);
+                        // Only the first three bytes are read.
+                        byte sBlue = (byte) (sBuffer[sIndex] & pLimit);
+                        byte sGreen = (byte) (sBuffer[sIndex + 1] & pLimit);
+                        byte sGreenRed = (byte) (sBuffer[sIndex + 1] & sBuffer[sIndex + 2] & dType[rInd]);
+                        byte sAll = (byte) (sBuffer[sIndex] & sBuffer[sIndex + 1] & sBuffer[sIndex + 2] & dType[rInd]);
 
-                        bool midPixel = (sA != pLimit) && (sB != pLimit);
-                        // Because a set sA already makes midPixel false, whitePixel equals
+                        bool midPixel = (sBlue != pLimit) && (sGreen != pLimit);
+                        // Because a set sBlue already makes midPixel false, whitePixel equals
                         // !midPixel. It is true when either of the first two bytes has every bit
                         // of pLimit set.
-                        bool whitePixel = !midPixel || (sA == pLimit);
+                        bool whitePixel = !midPixel || (sBlue == pLimit);
 
                         if (
                             whitePixel
                             ||
-                            ((sG == dType[rInd]) && (oEven || iEven))
+                            ((sGreenRed == dType[rInd]) && (oEven || iEven))
                             ||
-                            (sR == dType[rInd])
+                            (sAll == dType[rInd])
                             )
                         {
                             // A set bit selects palette entry 1, which is white in the default

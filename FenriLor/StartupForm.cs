@@ -575,23 +575,22 @@ namespace FenriLor
 
                 int sourceIndex = 0;
                 int destinationIndex = 0;
-                int pixelTotal = 0;
                 byte destinationValue = 0;
                 int pixelValue = 128;
                 int height = source.Height;
                 int width = source.Width;
 
-                bool isnextval = false;
-                bool isnextval1 = false;
-                bool isnextval2 = true;
-                bool isneigboring = true;
+                bool isLight = false;
+                bool isGreenRedLight = false;
+                bool isOddRow = true;
+                bool isOddPixel = true;
 
                 // A channel counts as bright only when its top three bits are set, that is, a
                 // value of 224 or more.
                 byte bitmask = 0xE0;// 224;//224= 11100000
                 byte[] bitmasks = { 0x80, 0x80, 0xC0, 0xC0, 0xE0 };//{ 128, 128, 192, 192, 224};
 
-                bool isneigboring2 = false;
+                bool isAllLight = false;
                 int randomidx = 0;
 
                 Random rnd = new Random();
@@ -604,27 +603,25 @@ namespace FenriLor
                     destinationValue = 0;
                     pixelValue = 128;
                     
-                    // Flips once per row. Together with isneigboring, which flips per pixel, this
+                    // Flips once per row. Together with isOddPixel, which flips per pixel, this
                     // gives a checkerboard that lets medium tones through on alternating pixels.
-                    isnextval2 = !isnextval2;
-                    isnextval2 = isnextval2 == false ? false : true;
+                    isOddRow = !isOddRow;
 
                     // Iterate pixels
                     for (int x = 0; x < width; x++)
                     {
-                        isneigboring = !isneigboring;
-                        isneigboring = isneigboring == false ? false : true;
+                        isOddPixel = !isOddPixel;
                         
                         // Next(4) returns 0 to 3, so only the first four entries of bitmasks are
                         // ever picked. This loosens the cut-off at random.
                         randomidx = rnd.Next(4);//0,1,2,3 % for cut-off
                         
                         // Light when blue or green alone passes the 224 mask.
-                        isnextval = ((sourceBuffer[sourceIndex] & bitmask) == bitmask) || ((sourceBuffer[sourceIndex + 1] & bitmask) == bitmask) ? true : false;
-                        isnextval1 = ((sourceBuffer[sourceIndex + 1] & sourceBuffer[sourceIndex + 2] & bitmasks[randomidx]) == bitmasks[randomidx]) ? true : false;
-                        isneigboring2 = ((sourceBuffer[sourceIndex] & sourceBuffer[sourceIndex + 1] & sourceBuffer[sourceIndex + 2] & bitmasks[randomidx]) == bitmasks[randomidx]) ? true : false;
+                        isLight = ((sourceBuffer[sourceIndex] & bitmask) == bitmask) || ((sourceBuffer[sourceIndex + 1] & bitmask) == bitmask);
+                        isGreenRedLight = ((sourceBuffer[sourceIndex + 1] & sourceBuffer[sourceIndex + 2] & bitmasks[randomidx]) == bitmasks[randomidx]);
+                        isAllLight = ((sourceBuffer[sourceIndex] & sourceBuffer[sourceIndex + 1] & sourceBuffer[sourceIndex + 2] & bitmasks[randomidx]) == bitmasks[randomidx]);
 
-                        if (isnextval||(isnextval1 && (isneigboring || isnextval2)) || isneigboring2)
+                        if (isLight||(isGreenRedLight && (isOddPixel || isOddRow)) || isAllLight)
                         {
                             // Bits are packed from the most significant bit down, one bit per
                             // pixel: 128 for the first pixel of a byte and 1 for the eighth.
