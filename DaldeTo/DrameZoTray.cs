@@ -110,7 +110,6 @@ namespace DaldeTo
                 // always step 4 bytes per pixel. The resolution is copied so the DPI survives.
                 if (original.PixelFormat != PixelFormat.Format32bppArgb)
                 {
-                    source = null;
                     source = new Bitmap(original.Width, original.Height,
                                         PixelFormat.Format32bppArgb);
                     source.SetResolution(original.HorizontalResolution,
@@ -459,8 +458,6 @@ namespace DaldeTo
 
             if (cntxMenu.MenuItems[3].Checked == false)
             {
-                RegistryKey RK =
-                    Registry.CurrentUser.CreateSubKey("Software\\FenriLorTempValues");
                 RegistryKey RK1 = Registry.CurrentUser.CreateSubKey("Software\\FenriLorTempValues");
                 if (RK1.ValueCount > 1)
                 {
@@ -497,8 +494,6 @@ namespace DaldeTo
                 // is, without re-encoding. With none, nothing is sent.
                 if (ControllerObject.imageArrayList.Count > 1)
                 {
-                    var oToArray = ControllerObject.imageArrayList.ToArray();
-
                     var strToArray = (string[]) ControllerObject.imageArrayList.ToArray(typeof (string));
 
                     JoinTiff(strToArray, sFileName, false);
@@ -534,7 +529,6 @@ namespace DaldeTo
                 // Written again here so isOnHold is cleared even when the key held one value or
                 // none and the earlier write was skipped.
                 RK1.SetValue(isOnHoldName, "False");
-                RK.Close();
                 RK1.Close();
             }
             else

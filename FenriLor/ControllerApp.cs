@@ -11,8 +11,7 @@ namespace FenriLor
 
         public void ReadRegistry(string commandLineArgument)
         {
-            Microsoft.Win32.RegistryKey rKey;
-            rKey = Registry.CurrentUser.CreateSubKey(@"Software\FenriLorTempValues");
+            RegistryKey rKey = Registry.CurrentUser.CreateSubKey(@"Software\FenriLorTempValues");
             if (rKey.ValueCount > 1)
             {
                 isWebClient = rKey.GetValue("IswebClient").ToString();

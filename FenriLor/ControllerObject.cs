@@ -145,8 +145,7 @@ namespace FenriLor
                 string sDisplayName = filename;
                 int iPosition = 1;
                 int iAttachType = (int)Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue;
-                Microsoft.Office.Interop.Outlook.Attachment oAttach = oMsg.Attachments.Add
-                                                        (sSource, iAttachType, iPosition, sDisplayName);
+                oMsg.Attachments.Add(sSource, iAttachType, iPosition, sDisplayName);
                 
                 // Modal: returns only when the message window closes.
                 oMsg.Display(true);
@@ -180,7 +179,7 @@ namespace FenriLor
             for (int i = 0; i < fileCount; i++)
             {
                 szValueName = "File" + i.ToString();
-                int value = GetPrivateProfileString(szKeyName, szValueName, "", returnedString, 1024, szIniFileName);
+                GetPrivateProfileString(szKeyName, szValueName, "", returnedString, 1024, szIniFileName);
                 ImgFileName = returnedString.ToString();
             }
 

@@ -15,12 +15,11 @@ namespace FenriLor
             string _iniFileName = string.Empty;
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            string szExecutable = string.Empty;
 
             string[] args = System.Environment.GetCommandLineArgs();
             ControllerApp cA = new ControllerApp();
             if (1 < args.Length)
-                _iniFileName = args[1].ToString();
+                _iniFileName = args[1];
             cA.ReadRegistry(_iniFileName);
             //Application message loop.           
             Application.Run();

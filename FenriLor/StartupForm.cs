@@ -246,7 +246,6 @@ namespace FenriLor
          
                 if(imageArrayList.Count > 1)
                 {
-                    object[] array = imageArrayList.ToArray();
                     string[] arrayListToArray = (string[])imageArrayList.ToArray(typeof(string));
                     // manipulateTif is false, so pages are only converted to 1 bpp, not rotated or
                     // rescaled.
@@ -341,8 +340,7 @@ namespace FenriLor
             {
                 for (int i = 0; i < inputs.Length; i++)
                 {
-                    string fileName;
-                    fileName = inputs[i].Trim();
+                    string fileName = inputs[i].Trim();
                     
                     if (img != null)
                         img.Dispose();
@@ -403,7 +401,7 @@ namespace FenriLor
                             }
                             else
                             {
-                                baseBm.SaveAdd((System.Drawing.Image)ImageBit, epp);
+                                baseBm.SaveAdd(ImageBit, epp);
                             }
                         }
                         catch (Exception Ex)
@@ -533,8 +531,6 @@ namespace FenriLor
 
                 if (original.PixelFormat != PixelFormat.Format32bppArgb)
                 {
-                    source = null;
-
                     source = new Bitmap(original.Width, original.Height, PixelFormat.Format32bppArgb);
                     source.SetResolution(original.HorizontalResolution, original.VerticalResolution);
 
@@ -784,8 +780,7 @@ namespace FenriLor
                 string sDisplayName = filename;
                 int iPosition = 1;
                 int iAttachType = (int)Microsoft.Office.Interop.Outlook.OlAttachmentType.olByValue;
-                Microsoft.Office.Interop.Outlook.Attachment oAttach = oMsg.Attachments.Add
-                                                        (sSource, iAttachType, iPosition, sDisplayName);
+                oMsg.Attachments.Add(sSource, iAttachType, iPosition, sDisplayName);
                 
                 oMsg.Display(true);
                 return true;
@@ -820,7 +815,7 @@ namespace FenriLor
             for (int i = 0; i < fileCount; i++)
             {
                 szValueName = "File" + i.ToString();
-                int value = GetPrivateProfileString(szKeyName, szValueName, "", returnedString, 1024, szIniFileName);
+                GetPrivateProfileString(szKeyName, szValueName, "", returnedString, 1024, szIniFileName);
                 ImgFileName = returnedString.ToString();
             }
 
@@ -887,8 +882,7 @@ namespace FenriLor
             {
                 case WM_COPYDATA:
                     {
-                        COPYDATASTRUCT cds = new COPYDATASTRUCT();
-                        cds = (COPYDATASTRUCT)m.GetLParam(cds.GetType());
+                        COPYDATASTRUCT cds = (COPYDATASTRUCT)m.GetLParam(typeof(COPYDATASTRUCT));
                         if (def_TagWndMsgID == (long)cds.dwData)
                             ProcessArgument(Marshal.PtrToStringAnsi(cds.lpData));
                         break;

@@ -66,7 +66,6 @@ namespace GARTEVIO.WebPrint
 
         public fServer()
         {
-            ;
         }
 
         /// <summary>
