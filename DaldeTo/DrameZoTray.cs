@@ -28,7 +28,7 @@ namespace DaldeTo
     public class DrameZoTray : Form
     {
         //TIFF-CCITT-G3
-        private readonly long _Compression = 3;
+        private readonly long _Compression = (long) EncoderValue.CompressionCCITT3;
         private readonly ArrayList imageArrayList = new ArrayList();
         public ContextMenu cntxMenu = new ContextMenu();
         private ControllerObject controllerObject = new ControllerObject();
@@ -510,9 +510,6 @@ namespace DaldeTo
                     }
                     controllerObject.ProcessArgument(sFileName, 1);
                 }
-
-                    //===Added for direct print of one document on release of Hold menu item
-
                 else if (ControllerObject.imageArrayList.Count == 1)
                 {
                     RK1.SetValue(countName, 0, RegistryValueKind.DWord);

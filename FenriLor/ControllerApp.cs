@@ -115,7 +115,7 @@ namespace FenriLor
 
 
         ControllerObject controllerObject = new ControllerObject();
-        long _Compression = 2;
+        long _Compression = (long)System.Drawing.Imaging.EncoderValue.CompressionLZW;
         long _hRes = 100;
         long _vRes = 100;
         private string isWebClient = "False";

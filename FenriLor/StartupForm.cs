@@ -44,7 +44,7 @@ namespace FenriLor
         public string fileName = string.Empty;
         public string iniFileName = string.Empty;
 
-        private long _Compression = 2;
+        private long _Compression = (long)EncoderValue.CompressionLZW;
         private long _hRes = 100, _vRes = 100;
         
         public bool isWebClient = false;
