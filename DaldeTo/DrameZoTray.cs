@@ -43,10 +43,8 @@ namespace DaldeTo
         private readonly ArrayList iniArrayList = new ArrayList();
 
         public string iniFileName = string.Empty;
-        private bool ishold;
         private string isHold = "False";
         private readonly string isOnHoldName = "isOnHold";
-        private bool iswebclient;
         private string isWebClient = "False";
         private readonly string isWebClientName = "IswebClient";
         public NotifyIcon notifyicon = new NotifyIcon();
@@ -318,7 +316,6 @@ namespace DaldeTo
                 if (holdValue == "True")
                 {
                     cntxMenu.MenuItems[3].Checked = true;
-                    ishold = true;
                     ControllerObject.ishold = true;
                     ControllerObject.count = cnt;
                     // Held paths are stored under "0", "1", and so on, and their companions under
@@ -332,7 +329,6 @@ namespace DaldeTo
                 else
                 {
                     cntxMenu.MenuItems[3].Checked = false;
-                    ishold = false;
                     ControllerObject.ishold = false;
                 }
                 // Closed after each use, so that Mono saves it and reads FenriLor.exe's values anew.
@@ -341,14 +337,12 @@ namespace DaldeTo
                 if (webClientValue == "True")
                 {
                     cntxMenu.MenuItems[0].Checked = true;
-                    iswebclient = true;
                     ControllerObject.isWebClient = true;
                 }
                 else
                 {
                     // Anything other than "True", including a missing value, selects Outlook.
                     cntxMenu.MenuItems[1].Checked = true;
-                    iswebclient = false;
                     ControllerObject.isWebClient = false;
                 }
                 // The settings handler is empty, so its item is kept disabled.
@@ -486,7 +480,6 @@ namespace DaldeTo
                 else
                 {
                     cntxMenu.MenuItems[3].Checked = false;
-                    ishold = false;
                     ControllerObject.ishold = false;
                 }
 
